@@ -12,47 +12,34 @@ namespace GC100
 {
 public class GC100
 {
-    const Int32 PORT_NUM = 4998;
-    const Int32 CONNECTORS = 3;
-
-    // The box's module types by module number, and each connector's state by "module:connector".
+    // The box's module types, and each connector's state by "module:connector".
     private Dictionary<String, String> modules = new Dictionary<String, String> { { "2", "IR" }, { "3", "RELAY" } };
-    private Dictionary<String, String> states = new Dictionary<String, String>();
+    private Dictionary<String, String> states = new Dictionary<String, String>
+        { { "2:1", "0" }, { "2:2", "0" }, { "2:3", "0" }, { "3:1", "0" }, { "3:2", "0" }, { "3:3", "0" } };
     private String strMAC = "02-00-00-00-00-01";
-
-    public GC100()
-    {
-        foreach (String strModule in modules.Keys)
-        {
-            for (Int32 i = 1; i <= CONNECTORS; i++)
-            {
-                states[strModule + ":" + i] = "0";
-            }
-        }
-    }
 
     public static void Main()
     {
         new GC100().Start();
-        Console.WriteLine("GC-100 stand-in listening on 127.0.0.1:{0}", PORT_NUM);
+        Console.WriteLine("GC-100 stand-in listening on 127.0.0.1:4998");
         Thread.Sleep(Timeout.Infinite);
     }
 
     public void Start()
     {
-        TcpListener listener = new TcpListener(IPAddress.Loopback, PORT_NUM);
+        TcpListener listener = new TcpListener(IPAddress.Loopback, 4998);
         listener.Start();
-        Task.Run(async () =>
+        Task.Run(() =>
         {
             while (true)
             {
-                TcpClient client = await listener.AcceptTcpClientAsync();
-                _ = Task.Run(() => Serve(client));
+                TcpClient client = listener.AcceptTcpClient();
+                Task.Run(() => Serve(client));
             }
         });
     }
 
-    private async Task Serve(TcpClient client)
+    private void Serve(TcpClient client)
     {
         NetworkStream stream = client.GetStream();
         Byte[] readBuffer = new Byte[1024];
@@ -60,16 +47,14 @@ public class GC100
         Int32 iBytes;
         Int32 iEnd;
 
-        while ((iBytes = await stream.ReadAsync(readBuffer, 0, readBuffer.Length)) > 0)
+        while ((iBytes = stream.Read(readBuffer, 0, readBuffer.Length)) > 0)
         {
             strBuffer += Encoding.ASCII.GetString(readBuffer, 0, iBytes);
-
-            // Each command ends in a carriage return; each reply goes out in one write.
             while ((iEnd = strBuffer.IndexOf('\r')) >= 0)
             {
                 Byte[] data = Encoding.ASCII.GetBytes(Answer(strBuffer.Substring(0, iEnd)) + "\r");
                 strBuffer = strBuffer.Substring(iEnd + 1);
-                await stream.WriteAsync(data, 0, data.Length);
+                stream.Write(data, 0, data.Length);
             }
         }
         client.Close();
@@ -81,6 +66,9 @@ public class GC100
 
         lock (states)
         {
+            // The type of the module that holds the connector args[1], or null where the box lacks it.
+            String strType = args.Length > 1 && states.ContainsKey(args[1]) ? modules[args[1].Substring(0, 1)] : null;
+
             if (strCommand == "version")
             {
                 return "version,0,4.0";
@@ -90,7 +78,7 @@ public class GC100
                 String strBuffer = "";
                 foreach (KeyValuePair<String, String> module in modules)
                 {
-                    strBuffer += "device," + module.Key + "," + CONNECTORS + " " + module.Value + "\r";
+                    strBuffer += "device," + module.Key + ",3 " + module.Value + "\r";
                 }
                 return strBuffer + "endlistdevices";
             }
@@ -103,28 +91,21 @@ public class GC100
                 strMAC = args[1];
                 return "macaddress," + strMAC;
             }
-            if (args[0] == "setstate" && args.Length == 3 && Has(args[1], "RELAY") && (args[2] == "0" || args[2] == "1"))
+            if (args[0] == "setstate" && args.Length == 3 && strType == "RELAY" && (args[2] == "0" || args[2] == "1"))
             {
                 states[args[1]] = args[2];
                 return "state," + args[1] + "," + args[2];
             }
-            if (args[0] == "getstate" && args.Length == 2 && Has(args[1], null))
+            if (args[0] == "getstate" && args.Length == 2 && strType != null)
             {
                 return "state," + args[1] + "," + states[args[1]];
             }
-            if (args[0] == "sendir" && args.Length > 3 && Has(args[1], "IR"))
+            if (args[0] == "sendir" && args.Length > 3 && strType == "IR")
             {
                 return "completeir," + args[1] + "," + args[2];
             }
             return "unknowncommand";
         }
-    }
-
-    // True where the box has the connector "module:connector", on a module of the type given
-    // (of any type where strType is null).
-    private Boolean Has(String strAddr, String strType)
-    {
-        return states.ContainsKey(strAddr) && (strType == null || modules[strAddr.Split(':')[0]] == strType);
     }
 }
 }
