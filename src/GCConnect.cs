@@ -33,7 +33,10 @@ public class GCConnect
 
     public void ClearOutputBuffer()
     {
-        strOutputBuffer = "";
+        lock (readBuffer)
+        {
+            strOutputBuffer = "";
+        }
     }
 
     public String GetResponseData()
@@ -58,6 +61,10 @@ public class GCConnect
 
         try
         {
+            if (tcpConn != null)
+            {
+                tcpConn.Close();
+            }
             tcpConn = new TcpClient(strIPAddr, PORT_NUM);
             // Starts the asynchronous receive loop at once, so replies pile up in strOutputBuffer
             // until ClearOutputBuffer is called.
@@ -82,23 +89,21 @@ public class GCConnect
         {
             Int32 iBytes = tcpConn.GetStream().EndRead(ar);
 
-            // A zero-byte read means the remote side closed. The code still issues another read in
-            // that case.
+            // A zero-byte read means the remote side closed, so no further read is issued.
             if (iBytes < 1)
             {
-                tcpConn.GetStream().BeginRead(readBuffer, 0, READ_BUFFER_SIZE, DoRead, null);
                 return;
             }
 
-            // Drops the last received byte of each read, on the assumption that it is the reply's
-            // carriage return. If a reply arrives split across reads, a real character is lost
-            // instead.
-            String str = Encoding.ASCII.GetString(readBuffer, 0, iBytes - 1);
-            strOutputBuffer += str.ToString();
+            // Drops the last received byte of a read when it is the reply's carriage return.
+            String str = Encoding.ASCII.GetString(readBuffer, 0, readBuffer[iBytes - 1] == '\r' ? iBytes - 1 : iBytes);
+            lock (readBuffer)
+            {
+                strOutputBuffer += str.ToString();
+            }
             Console.WriteLine("Rcvd: {0}", str);
             
-            // Re-arms the read so replies keep collecting. The callback runs on a thread-pool
-            // thread while callers read strOutputBuffer, and nothing synchronises the two.
+            // Re-arms the read so replies keep collecting.
             tcpConn.GetStream().BeginRead(readBuffer, 0, READ_BUFFER_SIZE, DoRead, null);
         }
         catch (Exception)

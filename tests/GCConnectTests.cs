@@ -1,5 +1,7 @@
 using System;
 using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using Xunit;
 
@@ -43,6 +45,21 @@ public class GCConnectTests
         AssertReplies(gc, "version,0,4.0version,0,4.0");
         gc.ClearOutputBuffer();
         Assert.Equal("", gc.GetResponseData());
+        gc.DisconnectTcp();
+    }
+
+    [Fact]
+    public void ReadingStopsWhenBoxCloses()
+    {
+        TcpListener listener = new TcpListener(IPAddress.Parse("127.0.0.3"), 4998);
+        listener.Start();
+        GCConnect.GCConnect gc = new GCConnect.GCConnect();
+        Assert.True(gc.ConnectTcp("127.0.0.3"));
+        listener.AcceptTcpClient().Close();
+        listener.Stop();
+        TimeSpan cpu = Process.GetCurrentProcess().TotalProcessorTime;
+        Thread.Sleep(500);
+        Assert.True(Process.GetCurrentProcess().TotalProcessorTime - cpu < TimeSpan.FromMilliseconds(250));
         gc.DisconnectTcp();
     }
 
