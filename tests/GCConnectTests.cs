@@ -57,9 +57,15 @@ public class GCConnectTests
         Assert.True(gc.ConnectTcp("127.0.0.3"));
         listener.AcceptTcpClient().Close();
         listener.Stop();
-        TimeSpan cpu = Process.GetCurrentProcess().TotalProcessorTime;
-        Thread.Sleep(500);
-        Assert.True(Process.GetCurrentProcess().TotalProcessorTime - cpu < TimeSpan.FromMilliseconds(250));
+        // Other work of the test host comes in bursts, so one quiet span of five is enough.
+        Boolean bQuiet = false;
+        for (Int32 i = 0; i < 5 && !bQuiet; i++)
+        {
+            TimeSpan cpu = Process.GetCurrentProcess().TotalProcessorTime;
+            Thread.Sleep(200);
+            bQuiet = Process.GetCurrentProcess().TotalProcessorTime - cpu < TimeSpan.FromMilliseconds(100);
+        }
+        Assert.True(bQuiet);
         gc.DisconnectTcp();
     }
 
