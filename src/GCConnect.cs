@@ -99,7 +99,7 @@ public class GCConnect
             String str = Encoding.ASCII.GetString(readBuffer, 0, readBuffer[iBytes - 1] == '\r' ? iBytes - 1 : iBytes);
             lock (readBuffer)
             {
-                strOutputBuffer += str.ToString();
+                strOutputBuffer += str;
             }
             Console.WriteLine("Rcvd: {0}", str);
             
